@@ -1,0 +1,3 @@
+namespace EInvoiceBatchPrint.DTO.PurchaseInvoice
+{
+}
