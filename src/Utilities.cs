@@ -372,9 +372,7 @@ namespace EInvoiceBatchPrint.Utils
                     reader.Close();
                 }
                 document.Close();
-                // GetBuffer returns the whole internal buffer, which can hold unused bytes after
-                // the end of the PDF.
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 
