@@ -169,8 +169,7 @@ namespace EInvoiceBatchPrint.Utils
         }
 
         /// <summary>
-        /// Up to three attempts, one second apart; an exception on the second attempt is rethrown,
-        /// so a third attempt only runs if the second succeeded.
+        /// Up to three attempts, one second apart; an exception on the third attempt is rethrown.
         /// </summary>
         public void ConvertPurchaseInvHtmlToMemoryWtReturn(Object args, HtmlToPdfConverter htmlConverter)
         {
@@ -207,7 +206,7 @@ namespace EInvoiceBatchPrint.Utils
                     passLoop = true;
                 } catch (Exception e)
                 {
-                    if (checkLoopTime == 2)
+                    if (checkLoopTime == 3)
                     {
                         throw e;
                     }
