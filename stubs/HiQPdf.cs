@@ -44,7 +44,7 @@ namespace HiQPdf
     public class HtmlToPdf
     {
         public string SerialNumber { get; set; }
-        public int BrowserWidth { get; set; } = 1200;
+        public int BrowserWidth { get; set; }
         public ConversionTriggerMode TriggerMode { get; set; }
         public PdfDocumentOptions Document { get; set; } = new PdfDocumentOptions();
 

@@ -18,9 +18,12 @@ namespace EInvoiceBatchPrint.Tests
     {
         private const string PageBreak = "<p style='page-break-before: always'/>";
 
-        private static iTextSharp.text.Rectangle FirstPageSize(byte[] pdf)
+        private static void AssertFirstPage(byte[] pdf, float width, float height, string text)
         {
-            return new PdfReader(pdf).GetPageSizeWithRotation(1);
+            var size = new PdfReader(pdf).GetPageSizeWithRotation(1);
+            Assert.Equal(width, size.Width, 0);
+            Assert.Equal(height, size.Height, 0);
+            Assert.Contains(text, PdfHelper.PageTexts(pdf)[0]);
         }
 
         [Fact]
@@ -28,9 +31,7 @@ namespace EInvoiceBatchPrint.Tests
         {
             var pdf = Utilities.ConvertHtmlToMemory("<html><body><h1>HÓA ĐƠN</h1><p>Total 150000</p></body></html>", "");
 
-            Assert.Equal(595, FirstPageSize(pdf).Width, 0);
-            Assert.Equal(420, FirstPageSize(pdf).Height, 0);
-            Assert.Contains("Total 150000", PdfHelper.PageTexts(pdf)[0]);
+            AssertFirstPage(pdf, 595, 420, "Total 150000");
         }
 
         [Fact]
@@ -41,9 +42,7 @@ namespace EInvoiceBatchPrint.Tests
 
             var pdf = Utilities.ExecuteGenPdfBytes("<p>Total 150000</p>", "");
 
-            Assert.Equal(595, FirstPageSize(pdf).Width, 0);
-            Assert.Equal(842, FirstPageSize(pdf).Height, 0);
-            Assert.Contains("Total 150000", PdfHelper.PageTexts(pdf)[0]);
+            AssertFirstPage(pdf, 595, 842, "Total 150000");
         }
 
         [Fact]
