@@ -14,9 +14,12 @@ namespace EInvoiceBatchPrint.Utils
         private const string COM_DOMAIN = "YOUR_VIETQR_CLIENT_ID";
         private const string VIETQR_API_KEY = "YOUR_VIETQR_API_KEY";
         /// <summary>
-        /// appSettings key of the VietQR service's base address; without it the public service is used.
+        /// Base address of the VietQR service: the VietQRApiUrl appSetting, else the public service.
         /// </summary>
-        private const string VIETQR_URL_KEY = "VietQRApiUrl";
+        private static string VietQRBaseUrl()
+        {
+            return Utilities.GetConfigValue("VietQRApiUrl") ?? "https://api.vietqr.io/v1";
+        }
 
         private const string BANKINFO_CACHE_KEY = "BANKINFO_CACHE";
         /// <summary>
@@ -83,7 +86,7 @@ namespace EInvoiceBatchPrint.Utils
             string defaultPaymentCode = "";
 
 
-            RestClient client = new RestClient((Utilities.GetConfigValue(VIETQR_URL_KEY) ?? "https://api.vietqr.io/v1") + "/generate");
+            RestClient client = new RestClient(VietQRBaseUrl() + "/generate");
             client.Timeout = 30000;
             RestRequest request = new RestRequest(Method.POST);
             request.AddHeader("x-client-id", COM_DOMAIN);
@@ -180,7 +183,7 @@ namespace EInvoiceBatchPrint.Utils
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
             List<BankInfo> bankInfos = new List<BankInfo>();
 
-            RestClient client = new RestClient((Utilities.GetConfigValue(VIETQR_URL_KEY) ?? "https://api.vietqr.io/v1") + "/banks");
+            RestClient client = new RestClient(VietQRBaseUrl() + "/banks");
             client.Timeout = 30000;
             RestRequest request = new RestRequest(Method.GET);
 
