@@ -482,17 +482,19 @@ namespace EInvoiceBatchPrint.Utils
                 pdfDoc.Open();
                 try
                 {
-                    // A failing file ends the merge, and only the pages added before it are saved.
+                    // A failing file ends the merge and its exception reaches the caller.
                     foreach (string file in files)
                     {
-                        var reader = new PdfReader(file);
-                        pdf.AddDocument(reader);
-                        reader.Close();
+                        using (var reader = new PdfReader(file))
+                        {
+                            pdf.AddDocument(reader);
+                        }
                     }
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message, " Merge Error !");
+                    throw;
                 }
                 pdf.Close();
                 pdfDoc.Close();

@@ -60,6 +60,9 @@ namespace EInvoiceBatchPrint.Tests
             Utilities.MergedPdfFromDirectory(folder, "all.pdf", out string output);
 
             Assert.Equal(new[] { "nine", "ten" }, PdfHelper.PageTexts(File.ReadAllBytes(Path.Combine(output, "all.pdf"))));
+
+            File.WriteAllText(Path.Combine(folder, "inv_11.pdf"), "not a pdf");
+            Assert.ThrowsAny<Exception>(() => Utilities.MergedPdfFromDirectory(folder, "all.pdf", out output));
         }
 
         [Fact]
