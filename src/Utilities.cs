@@ -187,6 +187,7 @@ namespace EInvoiceBatchPrint.Utils
                     Syncfusion.Pdf.PdfDocument doc = htmlConverter.Convert(item.html, sourcehtml);
                     MemoryStream data = new MemoryStream();
                     doc.Save(data);
+                    doc.Close(true);
                     byte[] pdfBuffer = data.ToArray();
                     data.Close();
                     data.Dispose();

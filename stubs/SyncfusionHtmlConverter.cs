@@ -28,5 +28,10 @@ namespace Syncfusion.Pdf
         {
             stream.Write(bytes, 0, bytes.Length);
         }
+
+        // Holds only its bytes, so there is nothing to release.
+        public void Close(bool completely)
+        {
+        }
     }
 }
