@@ -28,7 +28,8 @@ namespace EInvoiceBatchPrint.Utils
         private const int BANKINFO_CACHE_EXPRIED_TIME = 60 * 60 * 12;
 
         /// <summary>
-        /// Any failure, including network errors, yields an empty string instead of an exception.
+        /// Any failure, including network errors, is logged and yields an empty string instead of an
+        /// exception.
         /// </summary>
         public static string Generate(Dictionary<string, string> _params, string extra)
         {
@@ -74,6 +75,7 @@ namespace EInvoiceBatchPrint.Utils
             }
             catch (Exception e)
             {
+                _log.Error(e.Message, e);
                 return string.Empty;
             }
         }
