@@ -18,7 +18,7 @@ namespace EInvoiceBatchPrint.Utils
             var files = dir.GetFiles("*.zip").OrderBy(x => x.LastWriteTime).ToArray();
             foreach (var file in files)
             {
-                using (var zipToOpen = System.IO.Compression.ZipFile.Open(file.FullName, ZipArchiveMode.Update))
+                using (var zipToOpen = System.IO.Compression.ZipFile.Open(file.FullName, ZipArchiveMode.Read))
                 {
                     var baseFolder = string.IsNullOrEmpty(destFolder) ? sourceFolder : destFolder;
                     var basePath = Path.GetFullPath(baseFolder);
