@@ -269,9 +269,9 @@ namespace EInvoiceBatchPrint.Utils
             {
                 int checkMargin = 0;
 
-                foreach (var match in matches)
+                foreach (Match match in matches)
                 {
-                    if (Regex.IsMatch(((Match)match).Value, @"margin\s*:"))
+                    if (Regex.IsMatch(match.Value, @"margin\s*:"))
                     {
                         checkMargin = -1;
                     }
