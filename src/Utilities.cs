@@ -182,9 +182,9 @@ namespace EInvoiceBatchPrint.Utils
                 {
                     QueueItem item = args as QueueItem;
 
-                    string sourcehtml = "";
+                    string baseUrl = "";
 
-                    Syncfusion.Pdf.PdfDocument doc = htmlConverter.Convert(item.html, sourcehtml);
+                    Syncfusion.Pdf.PdfDocument doc = htmlConverter.Convert(item.html, baseUrl);
                     MemoryStream data = new MemoryStream();
                     doc.Save(data);
                     doc.Close(true);
