@@ -11,7 +11,7 @@ namespace EInvoiceBatchPrint.Utils
     public class VietQRGeneratorImpl
     {
         private static readonly ILog _log = LogManager.GetLogger(typeof(VietQRGeneratorImpl));
-        private const string COM_DOMAIN = "YOUR_VIETQR_CLIENT_ID";
+        private const string VIETQR_CLIENT_ID = "YOUR_VIETQR_CLIENT_ID";
         private const string VIETQR_API_KEY = "YOUR_VIETQR_API_KEY";
         /// <summary>
         /// Base address of the VietQR service: the VietQRApiUrl appSetting, else the public service.
@@ -91,7 +91,7 @@ namespace EInvoiceBatchPrint.Utils
             RestClient client = new RestClient(VietQRBaseUrl() + "/generate");
             client.Timeout = 30000;
             RestRequest request = new RestRequest(Method.POST);
-            request.AddHeader("x-client-id", COM_DOMAIN);
+            request.AddHeader("x-client-id", VIETQR_CLIENT_ID);
             request.AddHeader("x-api-key", VIETQR_API_KEY);
             request.AddHeader("Content-Type", "application/json");
 
